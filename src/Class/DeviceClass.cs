@@ -1,0 +1,14 @@
+using NotifyIcon = Hardcodet.Wpf.TaskbarNotification.TaskbarIcon;
+
+namespace BluetoothManager.Class
+{
+    public enum DeviceClass
+    {
+        /// <summary>
+        /// All matches every device category when filtering.
+        /// </summary>
+        All,
+        Bluetooth,
+        BluetoothLE
+    }
+}
