@@ -15,10 +15,10 @@ namespace BluetoothManager
         private static object mutex = new object();
         private static XmlDocument xmlDoc = new XmlDocument();
         /// <summary>
-        /// Stored beside the executable, derived from the assembly code base.
+        /// Stored beside the executable, derived from the assembly location.
         /// </summary>
         private static string fileName =
-            System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().GetName().CodeBase.ToString()) + "\\data.xml";
+            System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location) + "\\data.xml";
         private const string iniXml = "<Devices>\r\n                                        </Devices>";
         private static Dictionary<string, string> devicesRecord = new Dictionary<string, string>();
 

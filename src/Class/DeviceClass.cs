@@ -1,5 +1,3 @@
-using NotifyIcon = Hardcodet.Wpf.TaskbarNotification.TaskbarIcon;
-
 namespace BluetoothManager.Class
 {
     public enum DeviceClass
