@@ -23,6 +23,8 @@ namespace BluetoothManager.Tests
 
         static Bench()
         {
+            // The device language, as the main window reads it before it opens the others.
+            Common.GetLanguageType();
             Directory.CreateDirectory(Folder);
             withRadio = "local 0019880A5B01\npower " + Power + "\n"
                 + "device " + Printer + " 127.0.0.1:" + FreePort() + " Printer\n"
