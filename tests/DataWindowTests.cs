@@ -1,4 +1,5 @@
 using System.IO;
+using System.IO.Ports;
 using System.Windows.Forms;
 using Xunit;
 
@@ -56,7 +57,11 @@ namespace BluetoothManager.Tests
         public void SerialModeOpensVirtualPortAndDeliversBytes()
         {
             frmSendBT form = Open(false);
+            Ui.Run(() => Ui.Field<ComboBox>(form, "cmbbd").SelectedIndex = 0);
+            Ui.Run(() => Ui.Field<ComboBox>(form, "cmbparity").SelectedIndex = 1);
             Ui.Click(form, "btnconn");
+            Assert.Equal(9600, Ui.Field<SerialPort>(form, "serialPort").BaudRate);
+            Assert.Equal(Parity.Odd, Ui.Field<SerialPort>(form, "serialPort").Parity);
             Assert.Equal("Disconnection", Text(form, "btnconn"));
             Assert.StartsWith("/dev/pts/", Text(form, "txtCom"));
             Bench.Received(Bench.Phone);
