@@ -5,7 +5,6 @@
 //
 //   mono Devices.exe INBOX
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Net.Sockets;
 using System.Text;
@@ -17,8 +16,6 @@ namespace Devices
     public class DeviceServer
     {
         private readonly string inbox;
-        private readonly List<TcpListener> listeners = new List<TcpListener>();
-        private readonly List<Socket> links = new List<Socket>();
 
         public static void Main(string[] args)
         {
@@ -39,7 +36,7 @@ namespace Devices
         /// <summary>
         /// Starts listening for every device in the air file.
         /// </summary>
-        public static DeviceServer Start(string inbox)
+        public static void Start(string inbox)
         {
             Directory.CreateDirectory(inbox);
             DeviceServer server = new DeviceServer(inbox);
@@ -47,23 +44,9 @@ namespace Devices
             {
                 TcpListener listener = new TcpListener(device.EndPoint);
                 listener.Start();
-                server.listeners.Add(listener);
                 Console.WriteLine("{0} {1} listens on {2}", device.Address, device.Name, device.EndPoint);
                 Air d = device;
                 new Thread(() => server.Accept(listener, d.Address)) { IsBackground = true }.Start();
-            }
-            return server;
-        }
-
-        /// <summary>
-        /// Takes every device out of range: listeners and open links are closed.
-        /// </summary>
-        public void Stop()
-        {
-            lock (links)
-            {
-                listeners.ForEach(l => l.Stop());
-                links.ForEach(s => s.Close());
             }
         }
 
@@ -74,8 +57,6 @@ namespace Devices
                 while (true)
                 {
                     Socket link = listener.AcceptSocket();
-                    lock (links)
-                        links.Add(link);
                     new Thread(() => Serve(link, address)) { IsBackground = true }.Start();
                 }
             }

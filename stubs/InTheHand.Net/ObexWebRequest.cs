@@ -13,8 +13,6 @@ namespace InTheHand.Net
         Continue = 0x10,
         OK = 0x20,
         BadRequest = 0x40,
-        Forbidden = 0x43,
-        InternalServerError = 0x50,
         Final = 0x80,
     }
 
