@@ -6,4 +6,4 @@ dotnet build -nologo -v q -c Release tests/BluetoothManager.Tests.csproj
 out=tests/bin/Release/net48
 runner=$(find "${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net48" -name xunit.console.exe)
 export MONO_IOMAP=all MONO_REGISTRY_PATH="$PWD/stubs/registry"
-xvfb-run -a env LD_PRELOAD="$PWD/$out/libwince.so" mono "$runner" "$out/BluetoothManager.Tests.dll" -noshadow -noappdomain "$@"
+timeout 1200 xvfb-run -a env LD_PRELOAD="$PWD/$out/libwince.so" mono "$runner" "$out/BluetoothManager.Tests.dll" -noshadow -noappdomain "$@"

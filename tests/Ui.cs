@@ -22,9 +22,15 @@ namespace BluetoothManager.Tests
             Form created = null;
             Thread thread = new Thread(() =>
             {
-                created = new Form();
-                IntPtr handle = created.Handle;
-                ready.Set();
+                try
+                {
+                    created = new Form();
+                    IntPtr handle = created.Handle;
+                }
+                finally
+                {
+                    ready.Set();
+                }
                 Application.Run();
             });
             thread.IsBackground = true;
