@@ -93,13 +93,15 @@ namespace BluetoothManager
             }
             try
             {
-                // FrmPrintBT gets the name and address as they were at click time; any exception
-                // from the dialog is swallowed with no message.
+                // FrmPrintBT gets the name and address as they were at click time; an exception
+                // from the dialog is shown.
                 FrmPrintBT frm = new FrmPrintBT(targetName, targetAddress);
                 DialogResult dr = frm.ShowDialog();
+                frm.Dispose();
             }
-            catch (Exception)
+            catch (Exception ee)
             {
+                MessageBox.Show(ee.Message);
             }
         }
         #endregion
@@ -129,8 +131,6 @@ namespace BluetoothManager
                         // SearchBluetooth may return null; the device count below then shows 0 and
                         // the list holds history only.
                         this.BluetoothDevice = Win32Bluetooth.SearchBluetooth();
-                        // Cleared only after Open succeeds; if Open fails, the previous search
-                        // results stay and are shown again.
                         DevicesNameAddress.Clear();                     
                         if (BluetoothDevice != null)
                         {
@@ -143,6 +143,12 @@ namespace BluetoothManager
                                 DevicesNameAddress.Add(devAddress, devName);
                             }
                         }
+                    }
+                    else
+                    {
+                        // Bluetooth did not start: no devices found, not the previous search's.
+                        this.BluetoothDevice = null;
+                        DevicesNameAddress.Clear();
                     }
                 }, () =>
                 {                   
@@ -241,7 +247,7 @@ namespace BluetoothManager
                     // below fails.
                     XmlUtility.AddCurrentRecord(devName, devAddress);
                     Cursor.Current = Cursors.WaitCursor;
-                    Uri uri = new Uri("obex://" + devAddress + "/" + Path.GetFileName(fileName));
+                    Uri uri = new Uri("obex://" + devAddress + "/" + Uri.EscapeDataString(Path.GetFileName(fileName)));
 
                     ObexWebResponse owr = null;                   
                     try
@@ -346,9 +352,11 @@ namespace BluetoothManager
         /// </summary>
         private void menuDelete_Click(object sender, EventArgs e)
         {
-            // The checks rely on targetName and targetAddress from the last selection; a header
-            // row passes them, and its address " " is then looked up for removal.
+            // The checks rely on targetName and targetAddress from the last selection; the header
+            // row is not a device and is never removed.
             if (string.IsNullOrEmpty(targetAddress) || string.IsNullOrEmpty(targetName) || lstDevices.SelectedIndices.Count <= 0)
+                return;
+            if (targetName == (Common.IsChinese ? "历史记录" : "HistoryRecord"))
                 return;
             if (lstDevices.FocusedItem != null)
             {
@@ -462,6 +470,7 @@ namespace BluetoothManager
             {
                 frmSendBT frm = new frmSendBT(targetName, targetAddress);
                 DialogResult dr = frm.ShowDialog();
+                frm.Dispose();
             }
             catch (Exception ee)
             {

@@ -46,7 +46,8 @@ namespace BluetoothManager
         /// <returns></returns>
         public static string GetDeviceAddress()
         {
-            byte[] buf = new byte[6];
+            // The driver writes a BT_ADDR, a 64-bit value whose top two bytes are zero.
+            byte[] buf = new byte[8];
             string Addr = string.Empty;
             try
             {
@@ -114,6 +115,7 @@ namespace BluetoothManager
             // freezes the form.
             BluetoothClient IBcl = new BluetoothClient();
             BluetoothDeviceInfo[] bArr = IBcl.DiscoverDevices();
+            IBcl.Dispose();
             return bArr;
         }
     }

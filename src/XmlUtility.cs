@@ -92,8 +92,11 @@ namespace BluetoothManager
                     // With nothing connected this session the saved file is left untouched.
                     if (null != CurrentRecord && CurrentRecord.Count > 0)
                     {
-                        // The file is rebuilt from this session's records only, so devices saved
-                        // earlier but not reconnected are dropped.
+                        // The file is rebuilt from the saved records still listed (a deleted device
+                        // is gone from them) and this session's records.
+                        Dictionary<string, string> records = new Dictionary<string, string>(DevicesRecord);
+                        foreach (KeyValuePair<string, string> kvp in CurrentRecord)
+                            records[kvp.Key] = kvp.Value;
                         System.IO.File.Delete(fileName);
                         xmlDoc.LoadXml(iniXml);
                         xmlDoc.Save(fileName);
@@ -101,7 +104,7 @@ namespace BluetoothManager
 
                         xmlDoc.Load(fileName);
                         XmlNode xn = xmlDoc.DocumentElement;
-                        foreach (KeyValuePair<string, string> kvp in CurrentRecord)
+                        foreach (KeyValuePair<string, string> kvp in records)
                         {
                             XmlElement xe3 = xmlDoc.CreateElement("Device");
                             XmlElement xe1 = xmlDoc.CreateElement("Name");

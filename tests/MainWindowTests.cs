@@ -168,7 +168,7 @@ namespace BluetoothManager.Tests
         }
 
         [Fact]
-        public void ClosePowersRadioOffAndSavesThisSessionsDevices()
+        public void ClosePowersRadioOffAndSavesHistoryWithThisSessionsDevices()
         {
             FrmMainBT form = Open();
             Search(form);
@@ -183,7 +183,7 @@ namespace BluetoothManager.Tests
             Assert.Equal(Win32Bluetooth.RadioMode.BTH_POWER_OFF, RadioMode());
             string saved = File.ReadAllText(Bench.DataXml);
             Assert.Contains("<Address>" + Bench.Printer + "</Address>", saved);
-            Assert.DoesNotContain("Scanner", saved);
+            Assert.Contains("<Address>00803A1B2C09</Address>", saved);
         }
 
         private static Win32Bluetooth.RadioMode RadioMode()

@@ -47,11 +47,12 @@ static int air_setting(const char *key, char *value, size_t size)
     return found;
 }
 
+/* Writes a BT_ADDR: 64 bits, least significant byte first, the top two bytes zero. */
 int BthReadLocalAddr(unsigned char *address)
 {
     char text[64];
     unsigned int byte;
-    memset(address, 0, 6);
+    memset(address, 0, 8);
     if (air_setting("local", text, sizeof text) && strlen(text) >= 12)
         for (int i = 0; i < 6; i++) {
             sscanf(text + 10 - 2 * i, "%2x", &byte);
