@@ -69,8 +69,8 @@ namespace BluetoothManager
             try
             {
 
-                // Both buttons are disabled during the send and always re-enabled in finally, even
-                // after a socket failure disabled Print.
+                // Both buttons are disabled during the send; finally turns Print back on only while
+                // the link is up.
                 btnPrint.Enabled = false;
                 btnOpenFile.Enabled = false;
                 if (client.Connected)
@@ -105,7 +105,7 @@ namespace BluetoothManager
             }
             finally
             {
-                btnPrint.Enabled = true;
+                btnPrint.Enabled = client != null && client.Connected;
                 btnOpenFile.Enabled = true;
             }
 
@@ -122,10 +122,10 @@ namespace BluetoothManager
             openDialog.FilterIndex = 1;
             if (openDialog.ShowDialog() == DialogResult.OK)
             {
-                // Encoding.Default reads the file in the device code page; the reader is never
-                // disposed.
+                // Encoding.Default reads the file in the device code page.
                 System.IO.StreamReader sr = new System.IO.StreamReader(openDialog.FileName, System.Text.Encoding.Default);
                 string strContent = sr.ReadToEnd();
+                sr.Close();
                 txtContent.Text = strContent;
             }
         }
@@ -338,10 +338,13 @@ namespace BluetoothManager
                                     }
                                     catch (Exception ex)
                                     {
+                                        // The failed attempt's client is closed before the next.
+                                        if (client != null)
+                                            client.Close();
                                     }
                                     // If the constructor or parse threw on the first attempt,
                                     // client may still be null here.
-                                    if (client.Connected)
+                                    if (client != null && client.Connected)
                                     {
                                         // Only successful connections are recorded for later
                                         // saving.
@@ -409,7 +412,7 @@ namespace BluetoothManager
                     StringBuilder sb = new StringBuilder();
                     sb.Append("            超市小票            \n");
                     sb.Append(String.Format("工号:{0} 终端号:{1}", "00001", "12345")+"\n");
-                    sb.Append(String.Format("单号:S{0}\n", DateTime.Now.ToString("yyyyMMddhhmmss010"))+"\n");
+                    sb.Append(String.Format("单号:S{0}\n", DateTime.Now.ToString("yyyyMMddHHmmss010"))+"\n");
                     sb.Append("商品\t数量\t单价\t金额\n");
                     // The separator has no line break, so it joins the next line when printed.
                     sb.Append(new string('*', txtWidth));
@@ -418,7 +421,7 @@ namespace BluetoothManager
                     sb.Append("方便面\t2\t3.0\t6.0\n");
                     sb.Append(new string('*', txtWidth));
                     sb.Append(String.Format("合计:   数量:{0}\t金额:{1}\n", 6.5, 12));
-                    sb.Append(String.Format("时间:{0}\n", DateTime.Now.ToString("yyyy/MM/dd hh:mm:ss")));
+                    sb.Append(String.Format("时间:{0}\n", DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss")));
                     sb.Append("          请保留好小票!        ");
                     backStr = sb.ToString();
                     break;
@@ -428,7 +431,7 @@ namespace BluetoothManager
                     sb1.Append(string.Format("车票代码:{0}\n", "244031118472"));
                     sb1.Append(string.Format("线路:{0}\t至\t{1}\n", "宝安", "南宁"));
                     sb1.Append(string.Format("乘车站:{0}\t到达站:{1}\n", "宝安", "南宁"));
-                    sb1.Append(string.Format("乘车时间:{0}\n",DateTime.Now.ToString("yyyy-MM-dd hh:mm:ss")));
+                    sb1.Append(string.Format("乘车时间:{0}\n",DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")));
                     sb1.Append(string.Format("车型:{0}\t座号:{1}\n", "全票", 10));
                     sb1.Append(string.Format("票价:{0}元\t检票口:{1}\n", "350.00", 10));
                     sb1.Append(string.Format("售票点:{0}站\t班次:{1}\n", "宝安", "T2012"));

@@ -247,11 +247,16 @@ namespace BluetoothManager
                         if (EventNotification != null)
                         {
                             // Only suspend and on states are forwarded, so handlers see exactly
-                            // two values.
+                            // two values. A handler that throws does not end the loop.
                             if (uiNewPowerState == POWER_STATE_SUSPEND || uiNewPowerState == POWER_STATE_ON)
                             {
-                                EventNotification(uiNewPowerState);
-                                
+                                try
+                                {
+                                    EventNotification(uiNewPowerState);
+                                }
+                                catch (Exception)
+                                {
+                                }
                             }
                         }
                     }

@@ -71,9 +71,11 @@ namespace BluetoothManager.Tests
             Ui.Field<BluetoothClient>(form, "client").Client.Shutdown(System.Net.Sockets.SocketShutdown.Send);
             Ui.Post(() => Ui.Click(form, "btnPrint"));
             Assert.Equal("请重新连接!", Ui.Answer());
-            Assert.Equal("Not connected", Status(form));
+            Ui.WaitFor(() => Status(form) == "Not connected");
             Assert.True(Ui.Run(() => Ui.Field<Button>(form, "btnConn").Enabled));
 
+            Ui.Click(form, "btnConn");
+            Ui.Field<BluetoothClient>(form, "client").Client.Close();
             Ui.Post(() => Ui.Click(form, "btnPrint"));
             Assert.Equal("Please connect", Ui.Answer());
             Ui.Run(() => form.Close());
