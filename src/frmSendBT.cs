@@ -186,7 +186,10 @@ namespace BluetoothManager
                 }
             }
             catch (Exception ex)
-            { }
+            {
+                // A read error ends the link.
+                isConnect = false;
+            }
         }
         private void frmSendBT_Load(object sender, EventArgs e)
         {
@@ -294,33 +297,32 @@ namespace BluetoothManager
                             try
                             {
                                 #region Step Close Serial
-                                // Teardown follows IsSelectPort as it is now. If the radio choice
-                                // changed since the last connect, only the objects of the new kind
-                                // are released here.
-                                if (IsSelectPort)
+                                // Teardown releases both kinds, since the radio choice may have
+                                // changed since the last connect.
+                                if (serialPort != null)
                                 {
-                                    if (serialPort != null)
+                                    if (serialPort.IsOpen)
                                     {
-                                        if (serialPort.IsOpen)
-                                        {
-                                            serialPort.Close();
-                                        }
-                                    }
-                                    if (bluetoothSerialPort != null)
-                                    {
-                                        bluetoothSerialPort.Close();
-                                        bluetoothSerialPort.Dispose();
-                                        bluetoothSerialPort = null;
+                                        serialPort.Close();
                                     }
                                 }
-                                else
+                                if (bluetoothSerialPort != null)
                                 {
-                                    if (client != null)
-                                    {
-                                        client.Close();
-                                        client.Dispose();
-                                        client = null;
-                                    }
+                                    bluetoothSerialPort.Close();
+                                    bluetoothSerialPort.Dispose();
+                                    bluetoothSerialPort = null;
+                                }
+                                if (client != null)
+                                {
+                                    client.Close();
+                                    client.Dispose();
+                                    client = null;
+                                }
+                                // A reader left from the last link is released, so a new one starts.
+                                if (thrReceiveUii != null)
+                                {
+                                    thrReceiveUii.Abort();
+                                    thrReceiveUii = null;
                                 }
                                 #endregion End
                             }
@@ -402,7 +404,7 @@ namespace BluetoothManager
                                         string comname = string.Empty;
                                         // If opening the assigned port fails, the same settings
                                         // are retried on COM0 through COM9, stopping at the first
-                                        // port that opens. If none opens, the loop simply ends.
+                                        // port that opens. If none opens, the error is shown.
                                         for (int i = 0; (i <= 9); i++)
                                         {
                                             comname = string.Format("COM{0}", i);
@@ -421,6 +423,8 @@ namespace BluetoothManager
                                             catch { }
                                         }
                                         Thread.Sleep(1500);
+                                        if (!serialPort.IsOpen)
+                                            throw;
                                     }
                                 }
                                 else
@@ -449,7 +453,7 @@ namespace BluetoothManager
 
                                 }
                                 // isConnect is set here in both modes once no exception has
-                                // escaped, including after the serial retry loops.
+                                // escaped, including after a serial retry that opened a port.
                                 isConnect = true;
                                 this.btnconn.Invoke(new System.EventHandler(delegate
                                 {
@@ -461,7 +465,7 @@ namespace BluetoothManager
                             {
                                 // The wait keeps the error message on screen before the progress
                                 // form closes.
-                                exe.ChangeMessage(Common.IsChinese ? "请重启程序或设备后重试! " : "Restart your device and  connection" + ex.Message);
+                                exe.ChangeMessage((Common.IsChinese ? "请重启程序或设备后重试! " : "Restart your device and  connection") + ex.Message);
                                 Thread.Sleep(3000);
                             }
                         }),
@@ -489,49 +493,43 @@ namespace BluetoothManager
             }
         }
         /// <summary>
-        /// Releases the link of the current kind, then resets the UI. isConnect is cleared before
-        /// the socket is closed, so the reader stops using the client.
+        /// Releases the links of both kinds, whichever mode is selected now, then resets the UI.
+        /// isConnect is cleared before the socket is closed, so the reader stops using the client.
         /// </summary>
         private void CloseConnection()
         {
             try
             {
-                if (IsSelectPort)
+                if (serialPort != null)
                 {
-                    if (serialPort != null)
+                    if (serialPort.IsOpen)
                     {
-                        if (serialPort.IsOpen)
-                        {
-                            serialPort.Close();
-                        }
-                    }
-                    if (bluetoothSerialPort != null)
-                    {
-                        bluetoothSerialPort.Close();
-                        // The virtual COM port is deregistered through its handle before Dispose.
-                        DeregisterDevice(bluetoothSerialPort.Handle);
-                        bluetoothSerialPort.Dispose();
-                        bluetoothSerialPort = null;
+                        serialPort.Close();
                     }
                 }
-                else
+                if (bluetoothSerialPort != null)
                 {
-                    // Clearing the flag first keeps the reader loop from calling GetStream on a
-                    // client that is about to be closed.
-                    isConnect = false;
-                    if (client != null)
-                    {
-                        client.Close();
-                        client.Dispose();
-                        client = null;
-                    }
-                    if (thrReceiveUii != null)
-                    {
-                        // The reader may be blocked in Read, so the thread is aborted rather than
-                        // waiting for isRun.
-                        thrReceiveUii.Abort();
-                        thrReceiveUii = null;
-                    }
+                    bluetoothSerialPort.Close();
+                    // The virtual COM port is deregistered through its handle before Dispose.
+                    DeregisterDevice(bluetoothSerialPort.Handle);
+                    bluetoothSerialPort.Dispose();
+                    bluetoothSerialPort = null;
+                }
+                // Clearing the flag first keeps the reader loop from calling GetStream on a
+                // client that is about to be closed.
+                isConnect = false;
+                if (client != null)
+                {
+                    client.Close();
+                    client.Dispose();
+                    client = null;
+                }
+                if (thrReceiveUii != null)
+                {
+                    // The reader may be blocked in Read, so the thread is aborted rather than
+                    // waiting for isRun.
+                    thrReceiveUii.Abort();
+                    thrReceiveUii = null;
                 }
                 if (thConnection != null)
                     thConnection = null;

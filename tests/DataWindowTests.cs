@@ -1,6 +1,7 @@
 using System.IO;
 using System.IO.Ports;
 using System.Windows.Forms;
+using InTheHand.Net.Sockets;
 using Xunit;
 
 namespace BluetoothManager.Tests
@@ -50,6 +51,33 @@ namespace BluetoothManager.Tests
 
             Ui.Click(form, "btnconn");
             Assert.Equal("Connection", Text(form, "btnconn"));
+
+            // Disconnecting after a switch to serial mode still releases the socket link.
+            Ui.Click(form, "btnconn");
+            Ui.Run(() => Ui.Field<RadioButton>(form, "rbport").Checked = true);
+            Ui.Click(form, "btnconn");
+            Assert.Null(Ui.Field<BluetoothClient>(form, "client"));
+            Ui.Run(() => Ui.Field<RadioButton>(form, "rbsocket").Checked = true);
+            Ui.Click(form, "btnconn");
+            Assert.Equal("Disconnection", Text(form, "btnconn"));
+            Send(form, "7E");
+            Ui.WaitFor(() => Text(form, "txtRe") == "7E");
+            Ui.Run(() => form.Close());
+        }
+
+        [Fact]
+        public void SerialModeWithNoPortThatOpensStaysNotConnected()
+        {
+            frmSendBT form = Ui.Run(() =>
+            {
+                frmSendBT f = new frmSendBT("Silent", Bench.Silent);
+                f.Show();
+                return f;
+            });
+            Ui.Click(form, "btnconn");
+            Assert.Equal("Connection", Text(form, "btnconn"));
+            Ui.Post(() => Ui.Click(form, "btnsend"));
+            Assert.Equal("设备未连接", Ui.Answer());
             Ui.Run(() => form.Close());
         }
 
