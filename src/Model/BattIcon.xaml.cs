@@ -65,8 +65,12 @@ namespace BluetoothManager.Model
             // Loaded, before replacing it, so only one monitor per control is ever polling.
             BatteryMonitor?.Dispose();
             BatteryMonitor = new BluetoothManager.Class.ViewModels.BluetoothBatteryMonitor();
+            var monitor = BatteryMonitor;
 
-            bool connected = await BatteryMonitor.ConnectAsync(disp.Id);
+            bool connected = await monitor.ConnectAsync(disp.Id);
+            // Unloaded or set up again while connecting: this monitor is already cleaned up.
+            if (BatteryMonitor != monitor)
+                return;
             if (connected)
             {
                 // Detaching first keeps the handler from being attached twice if setup runs again
@@ -89,14 +93,14 @@ namespace BluetoothManager.Model
         }
 
         /// <summary>
-        /// May be raised off the UI thread, so the level is read here and the UI update is
-        /// marshalled through the Dispatcher.
+        /// May be raised off the UI thread, so the level is read here from the monitor that raised
+        /// it and the UI update is marshalled through the Dispatcher.
         /// </summary>
         private void BatteryMonitor_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             if (e.PropertyName == nameof(BluetoothManager.Class.ViewModels.BluetoothBatteryMonitor.BatteryLevel))
             {
-                int battery = BatteryMonitor.BatteryLevel;
+                int battery = ((BluetoothManager.Class.ViewModels.BluetoothBatteryMonitor)sender).BatteryLevel;
                 Debug.WriteLine($"Nível de bateria atualizado: {battery}");
 
                 this.Dispatcher.Invoke(() => UpdateIcon(battery));
@@ -136,6 +140,9 @@ namespace BluetoothManager.Model
             }
 
             Debug.WriteLine($"Atualizando ícone da bateria: {battery}");
+            // A valid level shows the control again after an invalid one hid it.
+            progBat.IsEnabled = true;
+            this.Visibility = Visibility.Visible;
             progBat.Value = Clamp(battery, 0, 100);
             batPercentage.Text = $"{battery}%";
         }

@@ -93,6 +93,9 @@ namespace BluetoothManager.Model
                 // If connected, disconnect the device.
                 Debug.WriteLine("Dispositivo com perfil de áudio conectado. Desconectando...");
                 bool disconnected = await Class.Services.BluetoothConnectionService.TryDisconnectAsync(updatedInfo);
+                // As in DisconnectButton_Click, the watcher stops once the device is disconnected.
+                if (disconnected)
+                    _connectionService.StopConnectionWatcher();
                 Debug.WriteLine(disconnected ? $"Desconectado com sucesso: {updatedInfo.Name}" : $"Falha ao desconectar: {updatedInfo.Name}");
             }
             else

@@ -59,6 +59,7 @@ namespace BluetoothManager.Model
                     break;
 
                 case DevicePairingKinds.DisplayPin:
+                    var displayPinDeferral = args.GetDeferral();
                     await MainWindow.Current.Dispatcher.InvokeAsync(() =>
                     {
                         ShowPairingPanel(
@@ -67,6 +68,7 @@ namespace BluetoothManager.Model
                         keyPinTextBlock.Text = args.Pin;
                     });
                     args.Accept();
+                    displayPinDeferral.Complete();
                     break;
 
                 case DevicePairingKinds.ProvidePin:
@@ -179,6 +181,7 @@ namespace BluetoothManager.Model
 
                 case DevicePairingKinds.ProvidePasswordCredential:
                     pairingTextBlock.Text = text;
+                    pairingTextBlock.Visibility = System.Windows.Visibility.Visible;
                     usernameEntryTextBox.Text = "";
                     passwordEntryTextBox.Text = "";
                     nampass.Visibility = System.Windows.Visibility.Visible;
@@ -223,7 +226,8 @@ namespace BluetoothManager.Model
 
             if (completedTask == timeoutTask)
             {
-                CompleteProvidePinTask();
+                // The abandoned request's panel is closed too (that also completes the request).
+                Dispatcher.Invoke(HidePairingPanel);
                 return null;
             }
 

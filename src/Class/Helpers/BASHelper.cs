@@ -104,8 +104,8 @@ namespace BluetoothManager.Class.Helpers
                 if (updatedDeviceInfo == null)
                     updatedDeviceInfo = deviceInfo;
                 
-                // Obtém o dispositivo Bluetooth
-                var device = await BluetoothDevice.FromIdAsync(updatedDeviceInfo.Id);
+                // Obtém o dispositivo Bluetooth, liberado ao fim da sondagem
+                using var device = await BluetoothDevice.FromIdAsync(updatedDeviceInfo.Id);
                 // FromIdAsync can return null when the device is not reachable; the result is then
                 // empty.
                 if (device == null)

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
@@ -19,7 +20,7 @@ namespace BluetoothManager.Class.Services
     public class BluetoothConnectionService
     {
         // Mantém sockets ativos em memória, usando chave composta (DeviceId:ProfileGuid)
-        public static readonly Dictionary<string, StreamSocket> ActiveSockets = new Dictionary<string, StreamSocket>();
+        public static readonly ConcurrentDictionary<string, StreamSocket> ActiveSockets = new ConcurrentDictionary<string, StreamSocket>();
 
         /// <summary>
         /// Tenta conectar ao dispositivo Bluetooth usando diferentes perfis de áudio
@@ -115,9 +116,10 @@ namespace BluetoothManager.Class.Services
 
                 foreach (var serviceInfo in rfcommServices.Services)
                 {
+                    StreamSocket socket = null;
                     try
                     {
-                        var socket = new StreamSocket();
+                        socket = new StreamSocket();
 
                         await socket.ConnectAsync(serviceInfo.ConnectionHostName, serviceInfo.ConnectionServiceName);
 
@@ -128,8 +130,8 @@ namespace BluetoothManager.Class.Services
 
                         Debug.WriteLine($"Conectado com sucesso usando perfil {ProfileName}. Chave do socket: {socketKey}");
 
-                        // Priorizar HFP como ativo, então A2DP e, por fim, AVRCP
-                        if (activeSocket == null || ProfileName == "HFP")
+                        // Priorizar A2DP como ativo; senão, o primeiro perfil conectado
+                        if (activeSocket == null || ProfileName == "A2DP")
                         {
                             activeSocket = socket;
                             successfulProfile = ProfileName;
@@ -141,6 +143,7 @@ namespace BluetoothManager.Class.Services
                     catch (Exception ex)
                     {
                         Debug.WriteLine($"Erro ao conectar com perfil {ProfileName}: {ex.Message}");
+                        socket?.Dispose();
 
                         // Exemplo de tratamento específico para HostUnreachable
                         if (ex.Message.Contains("inoperante"))
@@ -159,10 +162,9 @@ namespace BluetoothManager.Class.Services
                 // Tenta garantir A2DP como perfil primário
                 bool switchedToA2dp = await EnsureA2dpAsPrimaryProfileAsync(updatedDeviceInfo, successfulProfile);
 
-                // The result depends on EnsureA2dpAsPrimaryProfileAsync. When the preferred
-                // profile is not A2DP, that method closes every tracked socket and runs this
-                // method again. The second pass returns true once any profile connects, whichever
-                // one it is.
+                // The result depends on EnsureA2dpAsPrimaryProfileAsync. A2DP is preferred whenever
+                // it connects; when it did not, the device stays on the profile that did and this
+                // returns true.
                 return switchedToA2dp; // Apenas finaliza a tentativa de conexão
             }
             else
@@ -189,8 +191,10 @@ namespace BluetoothManager.Class.Services
         /// <returns>True se o perfil primário foi alterado ou já estava configurado, False se não foi possível.</returns>
         private static async Task<bool> EnsureA2dpAsPrimaryProfileAsync(DeviceInformation deviceInfo, string bestProfile)
         {
-            // Se o perfil atual não é A2DP e não estamos já tentando reconectar, inicie o processo
-            if (bestProfile != "A2DP" && !isReconnectingA2dp)
+            // Se o perfil atual não é A2DP, há um socket A2DP e não estamos já tentando reconectar,
+            // inicie o processo. Sem A2DP, a reconexão repetiria a mesma tentativa.
+            if (bestProfile != "A2DP" && !isReconnectingA2dp
+                && ActiveSockets.ContainsKey(GetSocketKey(deviceInfo.Id, BASHelper.A2dpGuid)))
             {
                 try
                 {
@@ -212,7 +216,7 @@ namespace BluetoothManager.Class.Services
                 }
             }
 
-            // Se já estiver em A2DP, não faz nada
+            // Se já estiver em A2DP, ou se A2DP não conectou, não faz nada
             return true;
         }
 
@@ -271,7 +275,7 @@ namespace BluetoothManager.Class.Services
                         // entry stays, and IsAnyProfileConnected keeps reporting the device as
                         // connected.
                         await Task.Run(() => socket.Dispose());
-                        ActiveSockets.Remove(key);
+                        ActiveSockets.TryRemove(key, out _);
                         Debug.WriteLine($"Desconectado do perfil de áudio. Socket: {key}");
                     }
                     catch (Exception ex)
@@ -366,19 +370,20 @@ namespace BluetoothManager.Class.Services
         return;
     }
 
-    // The loop reads the _cts field on every pass rather than a local copy of the token.
+    // The loop keeps this watcher's own token, so replacing _cts never revives an old loop.
+    var token = _cts.Token;
     Task.Run(async () =>
     {
-        while (!_cts.Token.IsCancellationRequested)
+        while (!token.IsCancellationRequested)
         {
             await MonitorConnectionAsync(deviceInfo);
             // Cancelling during this wait throws TaskCanceledException. That exception is outside
             // MonitorConnectionAsync's catch, so it ends the background task rather than being
             // logged. With the default of 10, a check runs about every 10 seconds plus the time
             // the check takes.
-            await Task.Delay(TimeSpan.FromSeconds(intervalSeconds), _cts.Token);
+            await Task.Delay(TimeSpan.FromSeconds(intervalSeconds), token);
         }
-    }, _cts.Token);
+    }, token);
 }
 
 

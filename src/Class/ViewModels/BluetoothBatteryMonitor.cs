@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Runtime.InteropServices;
@@ -14,7 +15,7 @@ namespace BluetoothManager.Class.ViewModels
     /// <summary>
     /// Keeps one device connection and its battery-level characteristic; BatteryLevel is 0 when no
     /// reading is known, otherwise 1 to 100. The timer callback and ConnectAsync can both write
-    /// BatteryLevel and the static cache with no locking.
+    /// BatteryLevel with no locking; the static cache is a concurrent dictionary.
     /// </summary>
     public class BluetoothBatteryMonitor : BindableBase, INotifyPropertyChanged, IDisposable
     {
@@ -30,7 +31,7 @@ namespace BluetoothManager.Class.ViewModels
         /// Shared by every monitor instance and never cleared, so the last good level per device id
         /// outlives Dispose and reconnects.
         /// </summary>
-        private static readonly Dictionary<string, int> CachedBatteryLevels = new Dictionary<string, int>();
+        private static readonly ConcurrentDictionary<string, int> CachedBatteryLevels = new ConcurrentDictionary<string, int>();
         private static readonly Guid BATTERY_SERVICE_UUID = Guid.Parse("0000180F-0000-1000-8000-00805f9b34fb");
         private static readonly Guid BATTERY_LEVEL_UUID = Guid.Parse("00002A19-0000-1000-8000-00805f9b34fb");
         
@@ -138,9 +139,10 @@ namespace BluetoothManager.Class.ViewModels
                                     {
                                         System.Console.WriteLine($"Leitura inicial falhou: {ex.Message}");
                                     }
-                                    // Second read right after the first one; if it fails, it falls
-                                    // back to properties or cache and may overwrite the level that
-                                    // was just set.
+                                    // Second read right after the first one, through this device's
+                                    // characteristic; if it fails, it falls back to properties or
+                                    // cache and may overwrite the level that was just set.
+                                    batteryCharacteristic = characteristic;
                                     await AdaptiveReadBatteryLevelAsync();
                                     return characteristic;
                                 }
@@ -263,6 +265,7 @@ namespace BluetoothManager.Class.ViewModels
             StopMonitoring();
             bluetoothLEDevice?.Dispose();
             bluetoothLEDevice = null;
+            batteryCharacteristic = null;
         }
 
         private static void CacheBatteryLevel(string deviceId, int level)

@@ -199,12 +199,13 @@ namespace BluetoothManager.Class.ViewModels
             // leaves GlyphBitmapImage null.
             try
             {
-                var glyphThumbnail = await DeviceInformation.GetGlyphThumbnailAsync();
+                using var glyphThumbnail = await DeviceInformation.GetGlyphThumbnailAsync();
+                using var glyphStream = glyphThumbnail.AsStreamForRead();
                 var glyphBitmapImage = new BitmapImage();
 
                 using (var memoryStream = new MemoryStream())
                 {
-                    await glyphThumbnail.AsStreamForRead().CopyToAsync(memoryStream);
+                    await glyphStream.CopyToAsync(memoryStream);
                     // Rewinds after the copy, otherwise BitmapImage would start reading at the end
                     // and get no data.
                     memoryStream.Seek(0, SeekOrigin.Begin);
