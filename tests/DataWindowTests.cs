@@ -13,11 +13,11 @@ namespace BluetoothManager.Tests
             Bench.Init();
         }
 
-        private static frmSendBT Open(bool socket)
+        private static frmSendBT Open(bool socket, string name = "Phone", string address = Bench.Phone)
         {
             return Ui.Run(() =>
             {
-                frmSendBT form = new frmSendBT("Phone", Bench.Phone);
+                frmSendBT form = new frmSendBT(name, address);
                 form.Show();
                 Ui.Field<RadioButton>(form, socket ? "rbsocket" : "rbport").Checked = true;
                 return form;
@@ -68,12 +68,7 @@ namespace BluetoothManager.Tests
         [Fact]
         public void SerialModeWithNoPortThatOpensStaysNotConnected()
         {
-            frmSendBT form = Ui.Run(() =>
-            {
-                frmSendBT f = new frmSendBT("Silent", Bench.Silent);
-                f.Show();
-                return f;
-            });
+            frmSendBT form = Open(false, "Silent", Bench.Silent);
             Ui.Click(form, "btnconn");
             Assert.Equal("Connection", Text(form, "btnconn"));
             Ui.Post(() => Ui.Click(form, "btnsend"));
