@@ -45,7 +45,7 @@ namespace BluetoothManager
         public const uint PBT_POWERINFOCHANGE = 0x00000008; // Battery Strength Changed.
         public const uint POWER_STATE_ON = 0x00010000; // On         
         public const uint POWER_STATE_OFF = 0x00020000; // No power              
-        public const uint POWER_STATE_CRITICA = 0x00040000; // Critical off               
+        public const uint POWER_STATE_CRITICAL = 0x00040000; // Critical off               
         public const uint POWER_STATE_BOOT = 0x00080000; // Boot off            
         public const uint POWER_STATE_IDLE = 0x00100000; // Idle power (not currently used)             
         public const uint POWER_STATE_SUSPEND = 0x00200000; // Suspend 
@@ -55,7 +55,7 @@ namespace BluetoothManager
         /// Covers only the POWER_STATE_* bits from ON to RESET, so BACKLIGHTON and the PBT_* flags
         /// are stripped before comparing states.
         /// </summary>
-        public const uint POWER_STATES_MASK = 0x00BF0000; //POWER_STATE_ON | POWER_STATE_OFF | POWER_STATE_CRITICA | POWER_STATE_BOOT | POWER_STATE_IDLE | POWER_STATE_SUSPEND | POWER_STATE_RESET
+        public const uint POWER_STATES_MASK = 0x00BF0000; //POWER_STATE_ON | POWER_STATE_OFF | POWER_STATE_CRITICAL | POWER_STATE_BOOT | POWER_STATE_IDLE | POWER_STATE_SUSPEND | POWER_STATE_RESET
         #endregion
 
         #region 声明委托、事件

@@ -216,7 +216,7 @@ namespace BluetoothManager
                 // IsOpenBluetooth makes close and reopen alternate: the close runs only while the
                 // flag is set and the reopen only after a close has cleared it, so a repeated
                 // status value is ignored.
-                if (IsOpenBluetooth && PowerStatus == 0x00200000u)
+                if (IsOpenBluetooth && PowerStatus == PowerNotifications.POWER_STATE_SUSPEND)
                 {
                     IsOpenBluetooth = false;
                     // The close is marshalled to the UI thread because CloseConnection touches
@@ -226,7 +226,7 @@ namespace BluetoothManager
                         CloseConnection();
                     }));
                 }
-                else if (!IsOpenBluetooth && PowerStatus == 0x00010000u)
+                else if (!IsOpenBluetooth && PowerStatus == PowerNotifications.POWER_STATE_ON)
                 {
                     IsOpenBluetooth = true;
                     // The reopen goes through StartConnect, so it starts a new connection thread
