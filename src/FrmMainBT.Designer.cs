@@ -153,7 +153,7 @@ namespace BluetoothManager
             this.btnSendData.Size = new System.Drawing.Size(107, 27);
             this.btnSendData.TabIndex = 9;
             this.btnSendData.Text = "数据传递";
-            this.btnSendData.Click += new System.EventHandler(this.button1_Click);
+            this.btnSendData.Click += new System.EventHandler(this.btnSendData_Click);
             // 
             // FrmMainBT
             // 
@@ -170,7 +170,7 @@ namespace BluetoothManager
             this.MaximizeBox = false;
             this.Name = "FrmMainBT";
             this.Text = "蓝牙管理器";
-            this.Load += new System.EventHandler(this.FrmBluetooth_Load);
+            this.Load += new System.EventHandler(this.FrmMainBT_Load);
             this.Closing += new System.ComponentModel.CancelEventHandler(this.FrmMainBT_Closing);
             this.ResumeLayout(false);
 

@@ -58,10 +58,9 @@ namespace BluetoothManager
         private System.Windows.Forms.Timer timer2;
         private System.Windows.Forms.Button btnSendData;
         /// <summary>
-        /// Index for timer2_Tick's hint rotation; the local i in btnSearch_Click and
-        /// FrmBluetooth_Load shadows it and never touches it.
+        /// Index of the hint that timer2_Tick shows next.
         /// </summary>
-        private int i = 0;
+        private int hintIndex = 0;
 
         public FrmMainBT()
         {   
@@ -96,7 +95,7 @@ namespace BluetoothManager
                 // FrmPrintBT gets the name and address as they were at click time; an exception
                 // from the dialog is shown.
                 FrmPrintBT frm = new FrmPrintBT(targetName, targetAddress);
-                DialogResult dr = frm.ShowDialog();
+                frm.ShowDialog();
                 frm.Dispose();
             }
             catch (Exception ee)
@@ -279,7 +278,7 @@ namespace BluetoothManager
         /// <summary>
         /// 窗口加载
         /// </summary>
-        private void FrmBluetooth_Load(object sender, EventArgs e)
+        private void FrmMainBT_Load(object sender, EventArgs e)
         {
             FormLanguage();
             //获取窗口焦点
@@ -328,12 +327,12 @@ namespace BluetoothManager
             //需要有设备且选中项大于0
             if (lstDevices.Items.Count <= 0 || lstDevices.SelectedIndices.Count <= 0)
                 return;
-            switch (e.KeyValue)
+            switch (e.KeyCode)
             {
                 //回车键
-                case 13: int x = btnSendFile.Location.X; int y = btnSendFile.Location.Y + lstDevices.Size.Height / 2; contextMenu1.Show(lstDevices, new Point(x, y)); break;
+                case Keys.Enter: int x = btnSendFile.Location.X; int y = btnSendFile.Location.Y + lstDevices.Size.Height / 2; contextMenu1.Show(lstDevices, new Point(x, y)); break;
                 //退格键
-                case 8: menuDelete_Click(null, null); break;
+                case Keys.Back: menuDelete_Click(null, null); break;
             }
         }
 
@@ -366,7 +365,7 @@ namespace BluetoothManager
                     if (res == DialogResult.Yes)
                     {
                         // Removal is by address in both the search results and the history;
-                        // XmlUtility.SaveDeviecs on closing writes the change.
+                        // XmlUtility.SaveDevices on closing writes the change.
                         DevicesNameAddress.Remove(targetAddress);
                         XmlUtility.DevicesRecord.Remove(targetAddress);
                         lstDevices.Items.Remove(lstDevices.FocusedItem);
@@ -388,7 +387,7 @@ namespace BluetoothManager
                 exe.ChangeMessage(Common.IsChinese ?"正在关闭蓝牙,请稍候..." :"Closing bluetooth,Please wait...");
                 Win32Bluetooth.Close();
                 exe.ChangeMessage(Common.IsChinese ? "正在保存系统设置,请稍候...":"Saving the System Settings,Please wait...");
-                XmlUtility.SaveDeviecs();
+                XmlUtility.SaveDevices();
                 // The one-second pause keeps the last message visible before the form closes.
                 System.Threading.Thread.Sleep(1000);
             }, null, true);
@@ -399,17 +398,17 @@ namespace BluetoothManager
         /// </summary>
         private void timer2_Tick(object sender, EventArgs e)
         {
-            switch (i)
+            switch (hintIndex)
             {
                 // The hints cycle 0→1→2→0, one per 3.5 s tick.
-                case 0: lblMsg.Text = Common.IsChinese ? "单击'搜索设备'开始搜索设备!" : "click 'SearchDevices',Start searching for devices!";  i++; break;
-                case 1: lblMsg.Text =  Common.IsChinese ?  "按回车键弹出快捷菜单!" :"Press the Enter key to pop-up shortcut menu!";  i++; break;
-                case 2: lblMsg.Text =  Common.IsChinese ? "按退格键删除选中设备!" : "Press the Backspace key to delete the selected device!"; i = 0; break;
+                case 0: lblMsg.Text = Common.IsChinese ? "单击'搜索设备'开始搜索设备!" : "click 'SearchDevices',Start searching for devices!";  hintIndex++; break;
+                case 1: lblMsg.Text =  Common.IsChinese ?  "按回车键弹出快捷菜单!" :"Press the Enter key to pop-up shortcut menu!";  hintIndex++; break;
+                case 2: lblMsg.Text =  Common.IsChinese ? "按退格键删除选中设备!" : "Press the Backspace key to delete the selected device!"; hintIndex = 0; break;
             }
-            // i only ever takes 0, 1 or 2, so this clamp never applies.
-            if (i > 2)
+            // hintIndex only ever takes 0, 1 or 2, so this clamp never applies.
+            if (hintIndex > 2)
             {
-                i = 2;
+                hintIndex = 2;
             }
         }
 
@@ -452,7 +451,7 @@ namespace BluetoothManager
         /// <summary>
         /// 传输信息
         /// </summary>
-        private void button1_Click(object sender, EventArgs e)
+        private void btnSendData_Click(object sender, EventArgs e)
         {
             // Same rules as printing: a real device must be selected, and the header row is
             // rejected.
@@ -469,7 +468,7 @@ namespace BluetoothManager
             try
             {
                 frmSendBT frm = new frmSendBT(targetName, targetAddress);
-                DialogResult dr = frm.ShowDialog();
+                frm.ShowDialog();
                 frm.Dispose();
             }
             catch (Exception ee)

@@ -83,7 +83,7 @@ namespace BluetoothManager
         }
 
 
-        public static void SaveDeviecs()
+        public static void SaveDevices()
         {
             lock (mutex)
             {
