@@ -114,7 +114,6 @@ namespace BluetoothManager
                             xe3.AppendChild(xe1);
                             xe3.AppendChild(xe2);
                             xn.AppendChild(xe3);
-                               string str= xn.InnerText;
                         }
                         xmlDoc.Save(fileName);
                     }
@@ -129,15 +128,15 @@ namespace BluetoothManager
         /// 添加当前连接到集合中
         /// </summary>
         /// <param name="bluetoothName"></param>
-        /// <param name="bluetoothAdrress"></param>
-        public static void AddCurrentRecord(string bluetoothName, string bluetoothAdrress)
+        /// <param name="bluetoothAddress"></param>
+        public static void AddCurrentRecord(string bluetoothName, string bluetoothAddress)
         {
             try
             {
                 // Duplicate addresses are skipped, so the first name seen for an address is kept.
-                if (null != CurrentRecord && !CurrentRecord.ContainsKey(bluetoothAdrress))
+                if (null != CurrentRecord && !CurrentRecord.ContainsKey(bluetoothAddress))
                 {
-                    CurrentRecord.Add(bluetoothAdrress, bluetoothName);
+                    CurrentRecord.Add(bluetoothAddress, bluetoothName);
                 }
             }
             catch
