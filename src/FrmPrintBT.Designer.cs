@@ -141,7 +141,7 @@ namespace BluetoothManager
             this.cbxTemplate.Name = "cbxTemplate";
             this.cbxTemplate.Size = new System.Drawing.Size(153, 23);
             this.cbxTemplate.TabIndex = 29;
-            this.cbxTemplate.SelectedIndexChanged += new System.EventHandler(this.cbxTemplate_SelectedIndexChanged_1);
+            this.cbxTemplate.SelectedIndexChanged += new System.EventHandler(this.cbxTemplate_SelectedIndexChanged);
             //
             // FrmPrintBT
             //

@@ -80,7 +80,6 @@ namespace BluetoothManager
                     // GB2312 is required for the printer to render the Chinese text; the whole
                     // content goes out in one send.
                     byte[] cbyte = Encoding.GetEncoding("GB2312").GetBytes(content);
-                    int len = cbyte.Length;
                     client.Client.Send(cbyte, 0, cbyte.Length, System.Net.Sockets.SocketFlags.None);
                 }
                 else
@@ -134,7 +133,6 @@ namespace BluetoothManager
         #region 关闭窗口
         private void FrmPrintBT_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
-            WorkingHandler callback = null;
             try
             {
                 AsyncExecuteForm exe = AsyncExecuteForm.Instance;
@@ -143,26 +141,25 @@ namespace BluetoothManager
 
                 // Resource release runs inside the progress dialog so the form stays responsive
                 // while the connection closes.
-                if (callback == null)
-                    callback = delegate(AsyncExecuteForm asyncExected)
-                    {
-                        asyncExected.ChangeMessage(Common.IsChinese ? "正在释放设备资源,请稍候..." : "devices resources are being released, please wait ...");
+                WorkingHandler callback = delegate(AsyncExecuteForm asyncExecute)
+                {
+                    asyncExecute.ChangeMessage(Common.IsChinese ? "正在释放设备资源,请稍候..." : "devices resources are being released, please wait ...");
 
-                        // The handler is removed before the listener stops so no resume event
-                        // restarts a connection on a closing form.
-                        PowerNotifications.Instance.EventNotification -= new PowerNotifications.NotificationHandler(ManageConnection);
-                        PowerNotifications.Instance.Stop();
-                        try
-                        {
-                            CloseConnection();
-                        }
-                        catch (Exception)
-                        {
-                        }
-                        // The pause leaves the radio time to drop the link before the form goes
-                        // away.
-                        Thread.Sleep(1000);
-                    };
+                    // The handler is removed before the listener stops so no resume event
+                    // restarts a connection on a closing form.
+                    PowerNotifications.Instance.EventNotification -= new PowerNotifications.NotificationHandler(ManageConnection);
+                    PowerNotifications.Instance.Stop();
+                    try
+                    {
+                        CloseConnection();
+                    }
+                    catch (Exception)
+                    {
+                    }
+                    // The pause leaves the radio time to drop the link before the form goes
+                    // away.
+                    Thread.Sleep(1000);
+                };
 
                 exe.ShowMessage(title, message, callback, null, true);
             }
@@ -275,16 +272,11 @@ namespace BluetoothManager
         {
             try
             {
-                // The type test already rejects null, so the inner null check is redundant but
-                // harmless.
-                if (client is BluetoothClient)
+                if (client != null)
                 {
-                    if (client != null)
-                    {
-                        client.Close();
-                        client.Dispose();
-                        client = null;
-                    }
+                    client.Close();
+                    client.Dispose();
+                    client = null;
                 }
                 if (thConnection != null)
                     thConnection = null;
@@ -301,7 +293,6 @@ namespace BluetoothManager
         {
             this.Invoke(new EventHandler(delegate
             {
-                WorkingHandler callback = null;
                 try
                 {
                     btnConn.Enabled = false;
@@ -314,46 +305,45 @@ namespace BluetoothManager
                         string title = Common.IsChinese ? "系统提示" : "System prompted";
                         string message = string.Empty;
 
-                        if (callback == null)
-                            callback = delegate(AsyncExecuteForm asyncExected)
+                        WorkingHandler callback = delegate(AsyncExecuteForm asyncExecute)
+                        {
+                            asyncExecute.ChangeMessage(Common.IsChinese ? "正在连接蓝牙,请稍候..." : "Are connecting to Bluetooth,Please wait...");
+                            //如果扫描到此蓝牙条码枪扫描器关闭后，连接会报错，所以添加此方法
+                            Thread.Sleep(2000);
+                            // Up to ten attempts one second apart, so a failing connection
+                            // gives up after about twelve seconds.
+                            for (int i = 0; i < 10; i++)
                             {
-                                asyncExected.ChangeMessage(Common.IsChinese ? "正在连接蓝牙,请稍候..." : "Are connecting to Bluetooth,Please wait...");
-                                //如果扫描到此蓝牙条码枪扫描器关闭后，连接会报错，所以添加此方法
-                                Thread.Sleep(2000);
-                                // Up to ten attempts one second apart, so a failing connection
-                                // gives up after about twelve seconds.
-                                for (int i = 0; i < 10; i++)
+                                try
                                 {
-                                    try
-                                    {
-                                        // Parses the remembered hex address text into bytes for
-                                        // the 32feet.NET address type.
-                                        byte[] addr = ByteHexConvertUtility.StringToByteArray(strAddress, 0, strAddress.Length, true);
-                                        BluetoothAddress address = new BluetoothAddress(addr);
-                                        endPoint = new BluetoothEndPoint(address, BluetoothService.SerialPort);
-                                        //客户端 
-                                        client = new BluetoothClient();
-                                        //连接
-                                        client.Connect(endPoint);
-                                    }
-                                    catch (Exception ex)
-                                    {
-                                        // The failed attempt's client is closed before the next.
-                                        if (client != null)
-                                            client.Close();
-                                    }
-                                    // If the constructor or parse threw on the first attempt,
-                                    // client may still be null here.
-                                    if (client != null && client.Connected)
-                                    {
-                                        // Only successful connections are recorded for later
-                                        // saving.
-                                        XmlUtility.AddCurrentRecord(strName, strAddress);
-                                        break;
-                                    }
-                                    Thread.Sleep(1000);
+                                    // Parses the remembered hex address text into bytes for
+                                    // the 32feet.NET address type.
+                                    byte[] addr = ByteHexConvertUtility.StringToByteArray(strAddress, 0, strAddress.Length, true);
+                                    BluetoothAddress address = new BluetoothAddress(addr);
+                                    endPoint = new BluetoothEndPoint(address, BluetoothService.SerialPort);
+                                    //客户端 
+                                    client = new BluetoothClient();
+                                    //连接
+                                    client.Connect(endPoint);
                                 }
-                            };
+                                catch (Exception ex)
+                                {
+                                    // The failed attempt's client is closed before the next.
+                                    if (client != null)
+                                        client.Close();
+                                }
+                                // If the constructor or parse threw on the first attempt,
+                                // client may still be null here.
+                                if (client != null && client.Connected)
+                                {
+                                    // Only successful connections are recorded for later
+                                    // saving.
+                                    XmlUtility.AddCurrentRecord(strName, strAddress);
+                                    break;
+                                }
+                                Thread.Sleep(1000);
+                            }
+                        };
 
                         exe.ShowMessage(title, message, callback, null,true);
 
@@ -388,10 +378,9 @@ namespace BluetoothManager
 
         private bool IsOpenBluetooth = true;
 
-        private void cbxTemplate_SelectedIndexChanged_1(object sender, EventArgs e)
+        private void cbxTemplate_SelectedIndexChanged(object sender, EventArgs e)
         {
-            int iIndexChanged = this.cbxTemplate.SelectedIndex;
-            this.txtContent.Text = GetTemplateString(iIndexChanged);
+            this.txtContent.Text = GetTemplateString(this.cbxTemplate.SelectedIndex);
 
         }
         /// <summary>
