@@ -25,7 +25,7 @@ namespace BluetoothManager
         bool IsOpenBluetooth = true;
         bool IsSelectPort = true;
         bool isConnect = false;
-        Thread thrReceiveUii = null;
+        Thread thrReceive = null;
         bool isRun = false;
         static WorkCompleteHandler t;
 
@@ -35,9 +35,9 @@ namespace BluetoothManager
         StopBits tempStopBits = StopBits.One;
         int tempbaudrate = 38400;
         int tempdatabits = 8;
-        byte[] buffer1 = new byte[256];
-        System.IO.Stream GpsStream = null;
-        int num1 = 0;
+        byte[] receiveBuffer = new byte[256];
+        System.IO.Stream clientStream = null;
+        int receivedCount = 0;
         string gpsinfo = string.Empty;
         [DllImport("CoreDll.dll")]
         private static extern bool DeregisterDevice(IntPtr handle);
@@ -160,7 +160,7 @@ namespace BluetoothManager
         /// Socket reader loop. It reads up to 256 bytes at a time, and each chunk replaces the
         /// received text.
         /// </summary>
-        private void ReceiveUiiProc()
+        private void ReceiveProc()
         {
             try
             {
@@ -168,16 +168,16 @@ namespace BluetoothManager
                 {
                     if (isConnect)
                     {
-                        GpsStream = client.GetStream();
-                        num1 = GpsStream.Read(buffer1, 0, 256);
+                        clientStream = client.GetStream();
+                        receivedCount = clientStream.Read(receiveBuffer, 0, 256);
                         // A zero-byte read means the remote end closed the connection, so the
                         // thread ends.
-                        if (num1 == 0)
+                        if (receivedCount == 0)
                             return;
-                        byte[] tempdata = new byte[num1];
-                        // The data is copied because buffer1 is reused by the next Read while the
-                        // Invoke may still be pending.
-                        Array.Copy(buffer1, tempdata, num1);
+                        byte[] tempdata = new byte[receivedCount];
+                        // The data is copied because receiveBuffer is reused by the next Read while
+                        // the Invoke may still be pending.
+                        Array.Copy(receiveBuffer, tempdata, receivedCount);
                         txtRe.Invoke(new System.EventHandler(delegate
                         {
                             txtRe.Text = ByteArrayToHexString(tempdata).Replace(" ", "");
@@ -277,7 +277,7 @@ namespace BluetoothManager
                     // The pause keeps the release message visible before the form goes.
                     Thread.Sleep(500);
                 }),
-                (WorkCompleteHandler)null, true);
+                null, true);
         }
         /// <summary>
         /// Toggles the link. When not connected it tears down any previous link of the selected
@@ -319,10 +319,10 @@ namespace BluetoothManager
                                     client = null;
                                 }
                                 // A reader left from the last link is released, so a new one starts.
-                                if (thrReceiveUii != null)
+                                if (thrReceive != null)
                                 {
-                                    thrReceiveUii.Abort();
-                                    thrReceiveUii = null;
+                                    thrReceive.Abort();
+                                    thrReceive = null;
                                 }
                                 #endregion End
                             }
@@ -338,8 +338,8 @@ namespace BluetoothManager
                                 // expects. The endpoint always targets the SerialPort service in
                                 // both modes.
                                 byte[] bytes = ByteHexConvertUtility.StringToByteArray(strAddress, 0, strAddress.Length, true);
-                                BluetoothAddress adress = new BluetoothAddress(bytes);
-                                endPoint = new BluetoothEndPoint(adress, InTheHand.Net.Bluetooth.BluetoothService.SerialPort);
+                                BluetoothAddress address = new BluetoothAddress(bytes);
+                                endPoint = new BluetoothEndPoint(address, InTheHand.Net.Bluetooth.BluetoothService.SerialPort);
                                 if (IsSelectPort)
                                 {
                                     try
@@ -353,7 +353,6 @@ namespace BluetoothManager
                                     }
                                     catch (Exception ex)
                                     {
-                                        string message = ex.Message;
                                         exe.ChangeMessage(Common.IsChinese ? "内部错误，重新初始化……" : "Error!Loading……");
                                         string comname = string.Empty;
                                         //当自动分配失败时，自动检测可用串口并重新连接
@@ -399,7 +398,6 @@ namespace BluetoothManager
                                     }
                                     catch (Exception ex)
                                     {
-                                        string message = ex.Message;
                                         exe.ChangeMessage(Common.IsChinese ? "串口初始化出错,正在尝试重新连接..." : "Port initialization failed, reconnecting now");
                                         string comname = string.Empty;
                                         // If opening the assigned port fails, the same settings
@@ -430,7 +428,7 @@ namespace BluetoothManager
                                 else
                                 {
                                     // Socket mode does not use a virtual COM port. Data is read by
-                                    // ReceiveUiiProc from the client stream.
+                                    // ReceiveProc from the client stream.
                                     client = new BluetoothClient();
                                     client.Connect(endPoint);
                                     // isRun and isConnect are set before the reader thread starts,
@@ -439,15 +437,15 @@ namespace BluetoothManager
                                     {
                                         isConnect = true;
                                         isRun = true;
-                                        if (thrReceiveUii == null)
+                                        if (thrReceive == null)
                                         {
-                                            thrReceiveUii = new Thread(new ThreadStart(ReceiveUiiProc));
-                                            thrReceiveUii.IsBackground = true;
-                                            thrReceiveUii.Start();
+                                            thrReceive = new Thread(new ThreadStart(ReceiveProc));
+                                            thrReceive.IsBackground = true;
+                                            thrReceive.Start();
                                         }
                                         else
                                         {
-                                            thrReceiveUii.Start();
+                                            thrReceive.Start();
                                         }
                                     }
 
@@ -524,12 +522,12 @@ namespace BluetoothManager
                     client.Dispose();
                     client = null;
                 }
-                if (thrReceiveUii != null)
+                if (thrReceive != null)
                 {
                     // The reader may be blocked in Read, so the thread is aborted rather than
                     // waiting for isRun.
-                    thrReceiveUii.Abort();
-                    thrReceiveUii = null;
+                    thrReceive.Abort();
+                    thrReceive = null;
                 }
                 if (thConnection != null)
                     thConnection = null;
@@ -553,7 +551,7 @@ namespace BluetoothManager
 
             byte[] buffer = new byte[s.Length / 2];
             for (int i = 0; i < s.Length; i += 2)
-                buffer[i / 2] = (byte)Convert.ToByte(s.Substring(i, 2), 16);
+                buffer[i / 2] = Convert.ToByte(s.Substring(i, 2), 16);
             return buffer;
         }
 
@@ -600,7 +598,6 @@ namespace BluetoothManager
                 try
                 {
                     byte[] command = HexStringToByteArray(this.txtSend.Text.Trim());
-                    int length = command.Length;
                     // Bytes go straight through the client's underlying socket.
                     client.Client.Send(command, 0, command.Length, System.Net.Sockets.SocketFlags.None);
 
