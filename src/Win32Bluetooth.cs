@@ -51,7 +51,7 @@ namespace BluetoothManager
             string Addr = string.Empty;
             try
             {
-                int result = BthReadLocalAddr(buf);
+                BthReadLocalAddr(buf);
                 // The driver fills the buffer least significant byte first, so the bytes are read
                 // from index 5 down to 1 and index 0 is written last without a trailing colon.
                 for (int i = 5; i > 0; i--)
@@ -63,8 +63,7 @@ namespace BluetoothManager
             }
             catch
             {
-                Addr = string.Empty;
-                return Addr;
+                return string.Empty;
             }
            
         }
@@ -75,23 +74,19 @@ namespace BluetoothManager
         /// <returns></returns>
         public static bool Open()
         {
-            bool ret = false;
             try
             {
                 RadioMode mode = RadioMode.BTH_POWER_OFF;
-                int result = 0;
-                result = BthGetMode(out mode);
+                BthGetMode(out mode);
                 // Only switches the mode when the radio is not already connectable; the return
                 // codes are ignored, so true means only that no exception was thrown.
                 if (mode != RadioMode.BTH_CONNECTABLE)
                     BthSetMode(RadioMode.BTH_CONNECTABLE);
-                ret = true;
-                return ret;
+                return true;
             }
             catch
             {
-                ret = false;
-                return ret;
+                return false;
             }
             
         }
@@ -101,8 +96,7 @@ namespace BluetoothManager
         /// </summary>
         public static void Close()
         {
-            int result = BthSetMode(RadioMode.BTH_POWER_OFF);
-            return;
+            BthSetMode(RadioMode.BTH_POWER_OFF);
         }
 
         /// <summary>
@@ -113,10 +107,10 @@ namespace BluetoothManager
         {
             // DiscoverDevices blocks until the inquiry finishes, so calling this on the UI thread
             // freezes the form.
-            BluetoothClient IBcl = new BluetoothClient();
-            BluetoothDeviceInfo[] bArr = IBcl.DiscoverDevices();
-            IBcl.Dispose();
-            return bArr;
+            BluetoothClient client = new BluetoothClient();
+            BluetoothDeviceInfo[] devices = client.DiscoverDevices();
+            client.Dispose();
+            return devices;
         }
     }
 }
