@@ -110,8 +110,7 @@ namespace BluetoothManager
             for (int i = 0; i < newStr.Length; i += 2)
             {
                 // High nibble times 16 plus low nibble: "3F" gives 3*16+15 = 63.
-                byte tempBYTE = (byte)(HexBase[newStr[i]] * 16 + HexBase[newStr[i + 1]]);
-                returnBytes[i / 2] = tempBYTE;
+                returnBytes[i / 2] = (byte)(HexBase[newStr[i]] * 16 + HexBase[newStr[i + 1]]);
             }
 
             //反序
