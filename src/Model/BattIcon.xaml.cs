@@ -78,7 +78,7 @@ namespace BluetoothManager.Model
                 BatteryMonitor.PropertyChanged -= BatteryMonitor_PropertyChanged;
                 BatteryMonitor.PropertyChanged += BatteryMonitor_PropertyChanged;
 
-                BatteryMonitor.StartMonitoring(pollingIntervalSeconds: 10);
+                BatteryMonitor.StartMonitoring(intervalSeconds: 10);
 
                 this.Dispatcher.Invoke(() =>
                 {

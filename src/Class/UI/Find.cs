@@ -1,7 +1,7 @@
 using System.Windows;
 using System.Windows.Media;
 
-namespace BluetoothManager.Class.Ui
+namespace BluetoothManager.Class.UI
 {
     public static class Find
     {
